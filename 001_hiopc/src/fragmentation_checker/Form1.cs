@@ -1,0 +1,258 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using hio_pc;
+
+namespace fragmentation_checker
+{
+	public class Form1 : Form
+	{
+		private TabControl tabControl1;
+
+		private CheckBox checkBox1;
+
+		private Button button1;
+
+		private Button button2;
+
+		private Label fragment_count;
+
+		private Container components;
+
+		private ViewPage[] mViewPage;
+
+		private HioSharedMemory mHio;
+
+		private int mReadPos;
+
+		private unsafe sbyte* mBackupBuf;
+
+		private int mOldReadPos;
+
+		private int mOldFCALineIndex;
+
+		private int mOldFCDLineIndex;
+
+		public unsafe Form1()
+		{
+			// If any step throws, the finally block disposes the half-built form so its controls
+			// are released.
+			bool flag = false;
+			try
+			{
+				this.InitializeComponent();
+				// There are eight heap slots, and each tab's index matches its slot index.
+				this.mViewPage = new ViewPage[8];
+				this.mHio = new HioSharedMemory();
+				for (int i = 0; i < 8; i++)
+				{
+					this.mViewPage[i] = null;
+				}
+				this.mBackupBuf = null;
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		private unsafe void ReleaseResources()
+		{
+			if (this.components != null)
+			{
+				IDisposable disposable = this.components;
+				if (disposable != null)
+				{
+					disposable.Dispose();
+				}
+			}
+			this.ClearViewPage();
+			IDisposable disposable2 = this.mHio;
+			if (disposable2 != null)
+			{
+				disposable2.Dispose();
+			}
+			if (this.mBackupBuf != null)
+			{
+				Module1.delete(this.mBackupBuf);
+			}
+		}
+
+		private void InitializeComponent()
+		{
+			this.tabControl1 = new TabControl();
+			this.checkBox1 = new CheckBox();
+			this.button1 = new Button();
+			this.button2 = new Button();
+			this.fragment_count = new Label();
+			base.SuspendLayout();
+			this.tabControl1.Anchor = (((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) | AnchorStyles.Right);
+			this.tabControl1.Location = new Point(12, 34);
+			this.tabControl1.Name = "tabControl1";
+			this.tabControl1.SelectedIndex = 0;
+			this.tabControl1.Size = new Size(676, 540);
+			this.tabControl1.TabIndex = 0;
+			this.checkBox1.AutoSize = true;
+			this.checkBox1.Location = new Point(12, 12);
+			this.checkBox1.Name = "checkBox1";
+			this.checkBox1.Size = new Size(172, 16);
+			this.checkBox1.TabIndex = 1;
+			this.checkBox1.Text = "アライメントによる断片化は無視";
+			this.checkBox1.UseVisualStyleBackColor = true;
+			this.checkBox1.CheckedChanged += this.checkBox1_CheckedChanged;
+			this.button1.Location = new Point(613, 8);
+			this.button1.Name = "button1";
+			this.button1.Size = new Size(75, 23);
+			this.button1.TabIndex = 2;
+			this.button1.Text = "接続";
+			this.button1.UseVisualStyleBackColor = true;
+			this.button1.Click += this.button1_Click;
+			this.button2.Location = new Point(190, 8);
+			this.button2.Name = "button2";
+			this.button2.Size = new Size(75, 23);
+			this.button2.TabIndex = 3;
+			this.button2.Text = "検索";
+			this.button2.UseVisualStyleBackColor = true;
+			this.button2.Click += this.button2_Click;
+			this.fragment_count.AutoSize = true;
+			this.fragment_count.Location = new Point(281, 12);
+			this.fragment_count.Name = "fragment_count";
+			this.fragment_count.Size = new Size(63, 12);
+			this.fragment_count.TabIndex = 4;
+			this.fragment_count.Text = "断片化数 0";
+			this.fragment_count.TextAlign = ContentAlignment.TopCenter;
+			base.AutoScaleDimensions = new SizeF(6f, 12f);
+			base.AutoScaleMode = AutoScaleMode.Font;
+			base.ClientSize = new Size(700, 586);
+			base.Controls.Add(this.fragment_count);
+			base.Controls.Add(this.button2);
+			base.Controls.Add(this.button1);
+			base.Controls.Add(this.checkBox1);
+			base.Controls.Add(this.tabControl1);
+			base.Name = "Form1";
+			this.Text = "FragmentChecker";
+			base.ResumeLayout(false);
+			base.PerformLayout();
+		}
+
+		/// <summary>
+		/// The heap id's decimal text is both the tab name and the lookup key. Returns null once
+		/// all eight slots hold pages.
+		/// </summary>
+		public ViewPage GetViewPage(int heapID)
+		{
+			string text = null;
+			text = heapID.ToString();
+			for (int i = 0; i < 8; i++)
+			{
+				if (this.mViewPage[i] != null && this.mViewPage[i].GetViewPageName() == text)
+				{
+					return this.mViewPage[i];
+				}
+			}
+			// Pages fill the first empty slot and are cleared only all at once, so tab order stays
+			// equal to slot order.
+			for (int j = 0; j < 8; j++)
+			{
+				if (this.mViewPage[j] == null)
+				{
+					this.mViewPage[j] = new ViewPage(heapID.ToString());
+					this.tabControl1.Controls.Add(this.mViewPage[j].GetTabPage());
+					return this.mViewPage[j];
+				}
+			}
+			return null;
+		}
+
+		public void ClearViewPage()
+		{
+			// Slots are nulled after disposal so GetViewPage can reuse them.
+			for (int i = 0; i < 8; i++)
+			{
+				if (this.mViewPage[i] != null)
+				{
+					IDisposable disposable = this.mViewPage[i];
+					if (disposable != null)
+					{
+						disposable.Dispose();
+					}
+					this.mViewPage[i] = null;
+				}
+			}
+		}
+
+		private void button1_Click(object sender, EventArgs e)
+		{
+			if (this.mHio.IsConnect())
+			{
+				this.mHio.DisConnect();
+				this.button1.Text = "接続";
+				// Resetting the read position makes the next connection start from the beginning.
+				this.ClearViewPage();
+				this.mReadPos = 0;
+			}
+			else if (!this.mHio.Connect(13))
+			{
+				MessageBox.Show("hio boot failed!");
+			}
+			else
+			{
+				this.button1.Text = "接続中";
+			}
+		}
+
+		private void checkBox1_CheckedChanged(object sender, EventArgs e)
+		{
+			// SelectedIndex is -1 when there are no tabs. Only the visible page changes mode;
+			// other pages keep their own setting.
+			int selectedIndex = this.tabControl1.SelectedIndex;
+			if (selectedIndex < 0)
+			{
+				return;
+			}
+			if (this.mViewPage[selectedIndex] != null)
+			{
+				this.mViewPage[selectedIndex].ChangeFragmentMode(this.checkBox1.Checked);
+			}
+		}
+
+		private void button2_Click(object sender, EventArgs e)
+		{
+			int selectedIndex = this.tabControl1.SelectedIndex;
+			if (selectedIndex < 0)
+			{
+				return;
+			}
+			if (this.mViewPage[selectedIndex] != null)
+			{
+				this.mViewPage[selectedIndex].SearchFragment();
+			}
+		}
+
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				// The base form is disposed even if releasing resources throws.
+				try
+				{
+					this.ReleaseResources();
+				}
+				finally
+				{
+					base.Dispose(true);
+				}
+			}
+			else
+			{
+				base.Dispose(false);
+			}
+		}
+	}
+}

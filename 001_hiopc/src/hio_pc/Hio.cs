@@ -1,0 +1,123 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace hio_pc
+{
+	public partial class Hio : IDisposable
+	{
+		private unsafe CCTRHostIO* mHostIO;
+
+		private int mReadCH;
+
+		private int mWriteCH;
+
+		private bool mReqConnect;
+
+		private bool mIsConnect;
+
+		private bool mReadReq;
+
+		private unsafe sbyte* mReadBuf;
+
+		private unsafe int* mReadSize;
+
+		private static int READ_BUF_SIZE = 1024;
+
+		public unsafe void DisConnect()
+		{
+			Module1.qo(this.mHostIO, this.mReadCH);
+			// When reading and writing share one channel, each call is made only once.
+			if (this.mReadCH != this.mWriteCH)
+			{
+				Module1.qo(this.mHostIO, this.mWriteCH);
+			}
+			Module1.qm(this.mHostIO, this.mReadCH);
+			if (this.mReadCH != this.mWriteCH)
+			{
+				Module1.qm(this.mHostIO, this.mWriteCH);
+			}
+			this.mReqConnect = false;
+			this.mIsConnect = false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Read(void* recv_data, uint recv_size, int attr)
+		{
+			HioThread hioThread = null;
+			Thread thread = null;
+			if (!this.mIsConnect)
+			{
+				return false;
+			}
+			// With attr 0 the read is split in two. The first call starts a thread and returns
+			// false. Later calls return false until the size is nonzero, then copy the data and
+			// clear the request.
+			if (attr == 0)
+			{
+				if (this.mReadReq)
+				{
+					if (*this.mReadSize != 0)
+					{
+						// This copies recv_size bytes, while the thread read at most
+						// min(recv_size, 1024).
+						Module1.memcpy(recv_data, (void*)this.mReadBuf, recv_size);
+						this.mReadReq = false;
+						return true;
+					}
+					return false;
+				}
+				this.mReadReq = true;
+				*this.mReadSize = 0;
+				hioThread = new HioThread(this.mHostIO, this.mReadCH, this.mReadBuf, (int)Math.Min(recv_size, (uint)READ_BUF_SIZE), this.mReadSize);
+				thread = new Thread(hioThread.ReadThread);
+				thread.Start();
+				return false;
+			}
+			// Any other attr reads synchronously on the calling thread.
+			return Module1.qd(this.mHostIO, this.mReadCH, recv_data, (int)recv_size, attr) >= 0;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Write(void* send_data, uint send_size, int attr)
+		{
+			if (!this.mIsConnect)
+			{
+				return false;
+			}
+			int written = Module1.qq(this.mHostIO, this.mWriteCH, send_data, (int)send_size, attr);
+			Module1.qp(this.mHostIO, this.mWriteCH);
+			return written >= 0;
+		}
+
+		public unsafe void Update()
+		{
+			// Update must be polled. The connection counts only once requested and once every
+			// distinct channel gives 1 from Module1.qn.
+			if (this.mReqConnect && !this.mIsConnect && Module1.qn(this.mHostIO, this.mReadCH, 0) == 1 && (this.mReadCH == this.mWriteCH || Module1.qn(this.mHostIO, this.mWriteCH, 0) == 1))
+			{
+				this.mIsConnect = true;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsConnect()
+		{
+			return this.mIsConnect;
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				ReleaseResources();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace hio_pc
+{
+	public partial class HioSharedMemory : IDisposable
+	{
+		private unsafe CCTRHostIO* mHostIO;
+
+		private int mCH;
+
+		private bool mReqConnect;
+
+		private bool mIsConnect;
+
+		private static int READ_BUF_SIZE = 1024;
+
+		public unsafe void DisConnect()
+		{
+			// After this, IsConnect is false, so Read and Write return false.
+			Module1.qs(this.mHostIO, this.mCH);
+			this.mReqConnect = false;
+			this.mIsConnect = false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Read(void* recv_data, uint recv_size, int ofs)
+		{
+			if (!this.mIsConnect)
+			{
+				return false;
+			}
+			return Module1.qu(this.mHostIO, this.mCH, ofs, recv_data, (int)recv_size) >= 0 && true;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Write(void* send_data, uint send_size, int ofs)
+		{
+			if (!this.mIsConnect)
+			{
+				return false;
+			}
+			return Module1.qv(this.mHostIO, this.mCH, ofs, send_data, (int)send_size) >= 0 && true;
+		}
+
+		/// <summary>
+		/// This does not check the connection state.
+		/// </summary>
+		public unsafe int GetSmemSize()
+		{
+			return Module1.qt(this.mHostIO, this.mCH);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsConnect()
+		{
+			return this.mIsConnect;
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				ReleaseResources();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

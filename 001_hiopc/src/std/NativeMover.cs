@@ -1,0 +1,20 @@
+using System.Runtime.CompilerServices;
+using Microsoft.VisualC;
+
+namespace std
+{
+    /// <summary>
+    /// Marks this as a native C++ type; MoveFrom passes both pointers unchanged to Module1.rl.
+    /// </summary>
+    [NativeCppClass]
+    [DebugInfoInPDB]
+    [MiscellaneousBits(64)]
+    internal struct NativeMover
+    {
+        [SpecialName]
+        public unsafe static void MoveFrom(NativeMover* destination, NativeMover* source)
+        {
+            Module1.rl(destination, source);
+        }
+    }
+}

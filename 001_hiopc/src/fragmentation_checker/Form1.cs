@@ -21,6 +21,8 @@ namespace fragmentation_checker
 
 		private Container components;
 
+		private Timer timer1;
+
 		private ViewPage[] mViewPage;
 
 		private HioSharedMemory mHio;
@@ -91,6 +93,8 @@ namespace fragmentation_checker
 			this.button1 = new Button();
 			this.button2 = new Button();
 			this.fragment_count = new Label();
+			this.components = new Container();
+			this.timer1 = new Timer(this.components);
 			base.SuspendLayout();
 			this.tabControl1.Anchor = (((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) | AnchorStyles.Right);
 			this.tabControl1.Location = new Point(12, 34);
@@ -127,6 +131,9 @@ namespace fragmentation_checker
 			this.fragment_count.TabIndex = 4;
 			this.fragment_count.Text = "断片化数 0";
 			this.fragment_count.TextAlign = ContentAlignment.TopCenter;
+			this.timer1.Enabled = true;
+			this.timer1.Interval = 100;
+			this.timer1.Tick += this.timer1_Tick;
 			base.AutoScaleDimensions = new SizeF(6f, 12f);
 			base.AutoScaleMode = AutoScaleMode.Font;
 			base.ClientSize = new Size(700, 586);
@@ -232,6 +239,90 @@ namespace fragmentation_checker
 			if (this.mViewPage[selectedIndex] != null)
 			{
 				this.mViewPage[selectedIndex].SearchFragment();
+			}
+		}
+
+		private void timer1_Tick(object sender, EventArgs e)
+		{
+			if (this.mHio.IsConnect())
+			{
+				this.ReadHeapRecords();
+			}
+			int selectedIndex = this.tabControl1.SelectedIndex;
+			if (selectedIndex >= 0 && this.mViewPage[selectedIndex] != null)
+			{
+				this.fragment_count.Text = "断片化数 " + this.mViewPage[selectedIndex].GetFragmentCount();
+				this.checkBox1.Checked = this.mViewPage[selectedIndex].GetExceptAlign();
+			}
+		}
+
+		/// <summary>
+		/// Handles the records that the unit has ended with '\n' since the last call. Memory not
+		/// written yet is 0.
+		/// </summary>
+		private unsafe void ReadHeapRecords()
+		{
+			int size = this.mHio.GetSmemSize();
+			if (this.mBackupBuf == null)
+			{
+				this.mBackupBuf = (sbyte*)Module1.@new((uint)size);
+			}
+			if (!this.mHio.Read(this.mBackupBuf, (uint)size, 0))
+			{
+				return;
+			}
+			this.mOldReadPos = this.mReadPos;
+			for (int i = this.mReadPos; i < size && this.mBackupBuf[i] != 0; i++)
+			{
+				if (this.mBackupBuf[i] == '\n')
+				{
+					this.HandleRecord(this.mBackupBuf + this.mReadPos, this.mBackupBuf + i);
+					this.mReadPos = i + 1;
+				}
+			}
+			if (this.mReadPos != this.mOldReadPos)
+			{
+				for (int j = 0; j < 8; j++)
+				{
+					if (this.mViewPage[j] != null)
+					{
+						this.mViewPage[j].Update();
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// "FCA heap address size file row align line_index" adds a block, "FCD heap line_index"
+		/// removes one.
+		/// </summary>
+		private unsafe void HandleRecord(sbyte* record, sbyte* end)
+		{
+			// Each field is ended in place, so the file name is handed on as it stands in mBackupBuf.
+			sbyte*[] field = new sbyte*[8];
+			int count = 0;
+			field[count++] = record;
+			for (sbyte* p = record; p < end; p++)
+			{
+				if (*p == ' ')
+				{
+					*p = 0;
+					field[count++] = p + 1;
+				}
+			}
+			*end = 0;
+			ViewPage viewPage = this.GetViewPage(int.Parse(new string(field[1])));
+			if (viewPage == null)
+			{
+				return;
+			}
+			if (new string(field[0]) == "FCA")
+			{
+				viewPage.AddLine(Convert.ToUInt32(new string(field[2]), 16), uint.Parse(new string(field[3])), field[4], uint.Parse(new string(field[5])), int.Parse(new string(field[6])), uint.Parse(new string(field[7])));
+			}
+			else if (new string(field[0]) == "FCD")
+			{
+				viewPage.DelLine(int.Parse(new string(field[2])));
 			}
 		}
 

@@ -22,6 +22,25 @@ namespace fragmentation_checker
 
 		private int mFragmentCount;
 
+		public ViewPage(string name)
+		{
+			string[] headerText = { "番号", "断片", "アドレス", "サイズ", "ファイル名", "行", "アライメント" };
+			this.mTabPage = new TabPage(name);
+			this.mDataGridView = new DataGridView();
+			this.mDataGridView.Dock = DockStyle.Fill;
+			// Every row is a block: there is no empty row for new entries, whose cells would be null.
+			this.mDataGridView.AllowUserToAddRows = false;
+			this.mDataGridView.ReadOnly = true;
+			this.mColumn = new DataGridViewTextBoxColumn[7];
+			for (int i = 0; i < 7; i++)
+			{
+				this.mColumn[i] = new DataGridViewTextBoxColumn();
+				this.mColumn[i].HeaderText = headerText[i];
+				this.mDataGridView.Columns.Add(this.mColumn[i]);
+			}
+			this.mTabPage.Controls.Add(this.mDataGridView);
+		}
+
 		private void ReleaseResources()
 		{
 			for (int i = 0; i < 7; i++)

@@ -24,6 +24,43 @@ namespace hio_pc
 
 		private static int READ_BUF_SIZE = 1024;
 
+		public unsafe Hio()
+		{
+			this.mHostIO = (CCTRHostIO*)Module1.@new((uint)sizeof(CCTRHostIO));
+			this.mReadBuf = (sbyte*)Module1.@new((uint)READ_BUF_SIZE);
+			this.mReadSize = (int*)Module1.@new(sizeof(int));
+		}
+
+		private unsafe void ReleaseResources()
+		{
+			// A channel that is open but not yet connected is closed too.
+			if (this.mReqConnect)
+			{
+				this.DisConnect();
+			}
+			Module1.delete(this.mReadSize);
+			Module1.delete(this.mReadBuf);
+			Module1.delete(this.mHostIO);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Connect(int read_ch, int write_ch)
+		{
+			if (Module1.ql(this.mHostIO, read_ch) < 0)
+			{
+				return false;
+			}
+			if (read_ch != write_ch && Module1.ql(this.mHostIO, write_ch) < 0)
+			{
+				Module1.qm(this.mHostIO, read_ch);
+				return false;
+			}
+			this.mReadCH = read_ch;
+			this.mWriteCH = write_ch;
+			this.mReqConnect = true;
+			return true;
+		}
+
 		public unsafe void DisConnect()
 		{
 			Module1.qo(this.mHostIO, this.mReadCH);

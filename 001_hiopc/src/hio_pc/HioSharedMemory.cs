@@ -15,6 +15,33 @@ namespace hio_pc
 
 		private static int READ_BUF_SIZE = 1024;
 
+		public unsafe HioSharedMemory()
+		{
+			this.mHostIO = (CCTRHostIO*)Module1.@new((uint)sizeof(CCTRHostIO));
+		}
+
+		private unsafe void ReleaseResources()
+		{
+			if (this.mIsConnect)
+			{
+				this.DisConnect();
+			}
+			Module1.delete(this.mHostIO);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Connect(int ch)
+		{
+			if (Module1.qr(this.mHostIO, ch) < 0)
+			{
+				return false;
+			}
+			this.mCH = ch;
+			this.mReqConnect = true;
+			this.mIsConnect = true;
+			return true;
+		}
+
 		public unsafe void DisConnect()
 		{
 			// After this, IsConnect is false, so Read and Write return false.

@@ -21,7 +21,8 @@ public class HioTests
         probe.Stop();
         Environment.SetEnvironmentVariable("CTR_HIO_PORT", (port - 3).ToString());
         byte[] sent = Encoding.ASCII.GetBytes("ping");
-        byte[] received = new byte[4];
+        // Larger than the 1024-byte read buffer, whose end must not be copied past.
+        byte[] received = new byte[1100];
         using (var hio = new Hio())
         using (var other = new Hio())
         {
@@ -44,14 +45,15 @@ public class HioTests
                     Assert.Equal(4, unit.GetStream().Read(arrived, 0, 4));
                     Assert.Equal("ping", Encoding.ASCII.GetString(arrived));
 
-                    Assert.False(hio.Read(r, 4, 0));
-                    Assert.False(hio.Read(r, 4, 0));
+                    Assert.False(hio.Read(r, 1100, 0));
+                    Assert.False(hio.Read(r, 1100, 0));
                     unit.GetStream().Write(Encoding.ASCII.GetBytes("pong"), 0, 4);
-                    while (!hio.Read(r, 4, 0))
+                    while (!hio.Read(r, 1100, 0))
                     {
                         Thread.Sleep(10);
                     }
-                    Assert.Equal("pong", Encoding.ASCII.GetString(received));
+                    Assert.Equal("pong", Encoding.ASCII.GetString(received, 0, 4));
+                    Assert.Equal(new byte[76], new ArraySegment<byte>(received, 1024, 76));
                 }
             }
         }

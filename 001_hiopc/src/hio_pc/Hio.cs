@@ -96,9 +96,8 @@ namespace hio_pc
 				{
 					if (*this.mReadSize != 0)
 					{
-						// This copies recv_size bytes, while the thread read at most
-						// min(recv_size, 1024).
-						Module1.memcpy(recv_data, (void*)this.mReadBuf, recv_size);
+						// The thread read at most min(recv_size, 1024) bytes, so no more is copied.
+						Module1.memcpy(recv_data, (void*)this.mReadBuf, (uint)Math.Min(recv_size, (uint)READ_BUF_SIZE));
 						this.mReadReq = false;
 						return true;
 					}

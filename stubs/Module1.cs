@@ -49,7 +49,7 @@ public static unsafe class Module1
 		}
 	}
 
-	private static int Open(CCTRHostIO* hio, int ch, Channel channel)
+	private static int Add(CCTRHostIO* hio, int ch, Channel channel)
 	{
 		lock (mChannels)
 		{
@@ -78,18 +78,18 @@ public static unsafe class Module1
 		Buffer.MemoryCopy(src, dst, size, size);
 	}
 
-	internal static void pl(std.NativeAssigner* destination, std.NativeAssigner* source)
+	internal static void CopyAssign(std.NativeAssigner* destination, std.NativeAssigner* source)
 	{
 		*destination = *source;
 	}
 
-	internal static void rl(std.NativeMover* destination, std.NativeMover* source)
+	internal static void MoveAssign(std.NativeMover* destination, std.NativeMover* source)
 	{
 		*destination = *source;
 	}
 
 	/// <summary>Opens serial channel ch: listens for the unit on its port.</summary>
-	public static int ql(CCTRHostIO* hio, int ch)
+	public static int OpenChannel(CCTRHostIO* hio, int ch)
 	{
 		var listener = new TcpListener(IPAddress.Loopback, int.Parse(Setting("CTR_HIO_PORT", "8000")) + ch);
 		try
@@ -100,11 +100,11 @@ public static unsafe class Module1
 		{
 			return -1;
 		}
-		return Open(hio, ch, new Channel { Listener = listener });
+		return Add(hio, ch, new Channel { Listener = listener });
 	}
 
 	/// <summary>Returns 1 once the unit has connected, accepting it without blocking.</summary>
-	public static int qn(CCTRHostIO* hio, int ch, int attr)
+	public static int GetConnectState(CCTRHostIO* hio, int ch, int attr)
 	{
 		Channel channel = Find(hio, ch);
 		if (channel == null)
@@ -118,7 +118,7 @@ public static unsafe class Module1
 		return channel.Client != null ? 1 : 0;
 	}
 
-	public static int qe(CCTRHostIO* hio, int ch, int attr)
+	public static int GetReadableSize(CCTRHostIO* hio, int ch, int attr)
 	{
 		try
 		{
@@ -130,7 +130,7 @@ public static unsafe class Module1
 		}
 	}
 
-	public static int qd(CCTRHostIO* hio, int ch, void* buf, int size, int attr)
+	public static int Read(CCTRHostIO* hio, int ch, void* buf, int size, int attr)
 	{
 		try
 		{
@@ -145,7 +145,7 @@ public static unsafe class Module1
 		}
 	}
 
-	public static int qq(CCTRHostIO* hio, int ch, void* buf, int size, int attr)
+	public static int Write(CCTRHostIO* hio, int ch, void* buf, int size, int attr)
 	{
 		try
 		{
@@ -160,20 +160,20 @@ public static unsafe class Module1
 		}
 	}
 
-	public static int qp(CCTRHostIO* hio, int ch)
+	public static int Flush(CCTRHostIO* hio, int ch)
 	{
 		return Find(hio, ch) != null ? 0 : -1;
 	}
 
 	/// <summary>Drops the unit's connection; the channel keeps listening.</summary>
-	public static int qo(CCTRHostIO* hio, int ch)
+	public static int Disconnect(CCTRHostIO* hio, int ch)
 	{
 		Channel channel = Find(hio, ch);
 		channel?.Client?.Close();
 		return channel != null ? 0 : -1;
 	}
 
-	public static int qm(CCTRHostIO* hio, int ch)
+	public static int CloseChannel(CCTRHostIO* hio, int ch)
 	{
 		Channel channel = Remove(hio, ch);
 		if (channel == null)
@@ -186,29 +186,29 @@ public static unsafe class Module1
 	}
 
 	/// <summary>Opens shared memory channel ch; fails while the unit has not offered it.</summary>
-	public static int qr(CCTRHostIO* hio, int ch)
+	public static int OpenSharedMemory(CCTRHostIO* hio, int ch)
 	{
 		string path = System.IO.Path.Combine(Setting("CTR_HIO_DIR", System.IO.Path.GetTempPath()), "smem" + ch);
-		return File.Exists(path) ? Open(hio, ch, new Channel { Path = path }) : -1;
+		return File.Exists(path) ? Add(hio, ch, new Channel { Path = path }) : -1;
 	}
 
-	public static int qs(CCTRHostIO* hio, int ch)
+	public static int CloseSharedMemory(CCTRHostIO* hio, int ch)
 	{
 		return Remove(hio, ch) != null ? 0 : -1;
 	}
 
-	public static int qt(CCTRHostIO* hio, int ch)
+	public static int GetSharedMemorySize(CCTRHostIO* hio, int ch)
 	{
 		Channel channel = Find(hio, ch);
 		return channel != null ? (int)new FileInfo(channel.Path).Length : -1;
 	}
 
-	public static int qu(CCTRHostIO* hio, int ch, int ofs, void* buf, int size)
+	public static int ReadSharedMemory(CCTRHostIO* hio, int ch, int ofs, void* buf, int size)
 	{
 		return Transfer(hio, ch, ofs, buf, size, false);
 	}
 
-	public static int qv(CCTRHostIO* hio, int ch, int ofs, void* buf, int size)
+	public static int WriteSharedMemory(CCTRHostIO* hio, int ch, int ofs, void* buf, int size)
 	{
 		return Transfer(hio, ch, ofs, buf, size, true);
 	}

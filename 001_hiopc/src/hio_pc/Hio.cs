@@ -46,13 +46,13 @@ namespace hio_pc
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Connect(int read_ch, int write_ch)
 		{
-			if (Module1.ql(this.mHostIO, read_ch) < 0)
+			if (Module1.OpenChannel(this.mHostIO, read_ch) < 0)
 			{
 				return false;
 			}
-			if (read_ch != write_ch && Module1.ql(this.mHostIO, write_ch) < 0)
+			if (read_ch != write_ch && Module1.OpenChannel(this.mHostIO, write_ch) < 0)
 			{
-				Module1.qm(this.mHostIO, read_ch);
+				Module1.CloseChannel(this.mHostIO, read_ch);
 				return false;
 			}
 			this.mReadCH = read_ch;
@@ -63,16 +63,16 @@ namespace hio_pc
 
 		public unsafe void DisConnect()
 		{
-			Module1.qo(this.mHostIO, this.mReadCH);
+			Module1.Disconnect(this.mHostIO, this.mReadCH);
 			// When reading and writing share one channel, each call is made only once.
 			if (this.mReadCH != this.mWriteCH)
 			{
-				Module1.qo(this.mHostIO, this.mWriteCH);
+				Module1.Disconnect(this.mHostIO, this.mWriteCH);
 			}
-			Module1.qm(this.mHostIO, this.mReadCH);
+			Module1.CloseChannel(this.mHostIO, this.mReadCH);
 			if (this.mReadCH != this.mWriteCH)
 			{
-				Module1.qm(this.mHostIO, this.mWriteCH);
+				Module1.CloseChannel(this.mHostIO, this.mWriteCH);
 			}
 			this.mReqConnect = false;
 			this.mIsConnect = false;
@@ -111,7 +111,7 @@ namespace hio_pc
 				return false;
 			}
 			// Any other attr reads synchronously on the calling thread.
-			return Module1.qd(this.mHostIO, this.mReadCH, recv_data, (int)recv_size, attr) >= 0;
+			return Module1.Read(this.mHostIO, this.mReadCH, recv_data, (int)recv_size, attr) >= 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -121,16 +121,16 @@ namespace hio_pc
 			{
 				return false;
 			}
-			int written = Module1.qq(this.mHostIO, this.mWriteCH, send_data, (int)send_size, attr);
-			Module1.qp(this.mHostIO, this.mWriteCH);
+			int written = Module1.Write(this.mHostIO, this.mWriteCH, send_data, (int)send_size, attr);
+			Module1.Flush(this.mHostIO, this.mWriteCH);
 			return written >= 0;
 		}
 
 		public unsafe void Update()
 		{
 			// Update must be polled. The connection counts only once requested and once every
-			// distinct channel gives 1 from Module1.qn.
-			if (this.mReqConnect && !this.mIsConnect && Module1.qn(this.mHostIO, this.mReadCH, 0) == 1 && (this.mReadCH == this.mWriteCH || Module1.qn(this.mHostIO, this.mWriteCH, 0) == 1))
+			// distinct channel gives 1 from Module1.GetConnectState.
+			if (this.mReqConnect && !this.mIsConnect && Module1.GetConnectState(this.mHostIO, this.mReadCH, 0) == 1 && (this.mReadCH == this.mWriteCH || Module1.GetConnectState(this.mHostIO, this.mWriteCH, 0) == 1))
 			{
 				this.mIsConnect = true;
 			}

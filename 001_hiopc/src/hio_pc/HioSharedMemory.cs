@@ -32,7 +32,7 @@ namespace hio_pc
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Connect(int ch)
 		{
-			if (Module1.qr(this.mHostIO, ch) < 0)
+			if (Module1.OpenSharedMemory(this.mHostIO, ch) < 0)
 			{
 				return false;
 			}
@@ -45,7 +45,7 @@ namespace hio_pc
 		public unsafe void DisConnect()
 		{
 			// After this, IsConnect is false, so Read and Write return false.
-			Module1.qs(this.mHostIO, this.mCH);
+			Module1.CloseSharedMemory(this.mHostIO, this.mCH);
 			this.mReqConnect = false;
 			this.mIsConnect = false;
 		}
@@ -57,7 +57,7 @@ namespace hio_pc
 			{
 				return false;
 			}
-			return Module1.qu(this.mHostIO, this.mCH, ofs, recv_data, (int)recv_size) >= 0 && true;
+			return Module1.ReadSharedMemory(this.mHostIO, this.mCH, ofs, recv_data, (int)recv_size) >= 0 && true;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -67,7 +67,7 @@ namespace hio_pc
 			{
 				return false;
 			}
-			return Module1.qv(this.mHostIO, this.mCH, ofs, send_data, (int)send_size) >= 0 && true;
+			return Module1.WriteSharedMemory(this.mHostIO, this.mCH, ofs, send_data, (int)send_size) >= 0 && true;
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace hio_pc
 		/// </summary>
 		public unsafe int GetSmemSize()
 		{
-			return Module1.qt(this.mHostIO, this.mCH);
+			return Module1.GetSharedMemorySize(this.mHostIO, this.mCH);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

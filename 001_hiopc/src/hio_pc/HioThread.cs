@@ -37,16 +37,16 @@ namespace hio_pc
 			int num;
 			do
 			{
-				// Keeps looping until Module1.qe returns nonzero. That value, capped at the buffer
-				// size, becomes the length passed to Module1.qd.
-				num = Module1.qe(this.mHostIO, this.mReadCH, 0);
+				// Keeps looping until Module1.GetReadableSize returns nonzero. That value, capped at
+				// the buffer size, becomes the length passed to Module1.Read.
+				num = Module1.GetReadableSize(this.mHostIO, this.mReadCH, 0);
 			}
 			while (num == 0);
 			if (num > this.mReadBufSize)
 			{
 				num = this.mReadBufSize;
 			}
-			num = Module1.qd(this.mHostIO, this.mReadCH, (void*)this.mReadBuf, num, 0);
+			num = Module1.Read(this.mHostIO, this.mReadCH, (void*)this.mReadBuf, num, 0);
 			*this.mReadSize = num;
 		}
 

@@ -4,7 +4,7 @@ using Microsoft.VisualC;
 namespace std
 {
     /// <summary>
-    /// Marks this as a native C++ type; CopyFrom passes both pointers unchanged to Module1.pl.
+    /// Marks this as a native C++ type; CopyFrom passes both pointers unchanged to Module1.CopyAssign.
     /// </summary>
     [NativeCppClass]
     [DebugInfoInPDB]
@@ -14,7 +14,7 @@ namespace std
         [SpecialName]
         public unsafe static void CopyFrom(NativeAssigner* destination, NativeAssigner* source)
         {
-            Module1.pl(destination, source);
+            Module1.CopyAssign(destination, source);
         }
     }
 }

@@ -4,7 +4,7 @@ using Microsoft.VisualC;
 namespace std
 {
     /// <summary>
-    /// Marks this as a native C++ type; MoveFrom passes both pointers unchanged to Module1.rl.
+    /// Marks this as a native C++ type; MoveFrom passes both pointers unchanged to Module1.MoveAssign.
     /// </summary>
     [NativeCppClass]
     [DebugInfoInPDB]
@@ -14,7 +14,7 @@ namespace std
         [SpecialName]
         public unsafe static void MoveFrom(NativeMover* destination, NativeMover* source)
         {
-            Module1.rl(destination, source);
+            Module1.MoveAssign(destination, source);
         }
     }
 }

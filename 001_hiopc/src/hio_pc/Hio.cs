@@ -81,8 +81,6 @@ namespace hio_pc
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Read(void* recv_data, uint recv_size, int attr)
 		{
-			HioThread hioThread = null;
-			Thread thread = null;
 			if (!this.mIsConnect)
 			{
 				return false;
@@ -97,7 +95,7 @@ namespace hio_pc
 					if (*this.mReadSize != 0)
 					{
 						// The thread read at most min(recv_size, 1024) bytes, so no more is copied.
-						Module1.memcpy(recv_data, (void*)this.mReadBuf, (uint)Math.Min(recv_size, (uint)READ_BUF_SIZE));
+						Module1.memcpy(recv_data, this.mReadBuf, (uint)Math.Min(recv_size, (uint)READ_BUF_SIZE));
 						this.mReadReq = false;
 						return true;
 					}
@@ -105,8 +103,8 @@ namespace hio_pc
 				}
 				this.mReadReq = true;
 				*this.mReadSize = 0;
-				hioThread = new HioThread(this.mHostIO, this.mReadCH, this.mReadBuf, (int)Math.Min(recv_size, (uint)READ_BUF_SIZE), this.mReadSize);
-				thread = new Thread(hioThread.ReadThread);
+				HioThread hioThread = new HioThread(this.mHostIO, this.mReadCH, this.mReadBuf, (int)Math.Min(recv_size, (uint)READ_BUF_SIZE), this.mReadSize);
+				Thread thread = new Thread(hioThread.ReadThread);
 				thread.Start();
 				return false;
 			}

@@ -57,7 +57,7 @@ namespace hio_pc
 			{
 				return false;
 			}
-			return Module1.ReadSharedMemory(this.mHostIO, this.mCH, ofs, recv_data, (int)recv_size) >= 0 && true;
+			return Module1.ReadSharedMemory(this.mHostIO, this.mCH, ofs, recv_data, (int)recv_size) >= 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -67,7 +67,7 @@ namespace hio_pc
 			{
 				return false;
 			}
-			return Module1.WriteSharedMemory(this.mHostIO, this.mCH, ofs, send_data, (int)send_size) >= 0 && true;
+			return Module1.WriteSharedMemory(this.mHostIO, this.mCH, ofs, send_data, (int)send_size) >= 0;
 		}
 
 		/// <summary>

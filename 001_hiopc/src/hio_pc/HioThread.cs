@@ -34,20 +34,20 @@ namespace hio_pc
 
 		public unsafe void ReadThread()
 		{
-			int num;
+			int size;
 			do
 			{
 				// Keeps looping until Module1.GetReadableSize returns nonzero. That value, capped at
 				// the buffer size, becomes the length passed to Module1.Read.
-				num = Module1.GetReadableSize(this.mHostIO, this.mReadCH, 0);
+				size = Module1.GetReadableSize(this.mHostIO, this.mReadCH, 0);
 			}
-			while (num == 0);
-			if (num > this.mReadBufSize)
+			while (size == 0);
+			if (size > this.mReadBufSize)
 			{
-				num = this.mReadBufSize;
+				size = this.mReadBufSize;
 			}
-			num = Module1.Read(this.mHostIO, this.mReadCH, (void*)this.mReadBuf, num, 0);
-			*this.mReadSize = num;
+			size = Module1.Read(this.mHostIO, this.mReadCH, this.mReadBuf, size, 0);
+			*this.mReadSize = size;
 		}
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

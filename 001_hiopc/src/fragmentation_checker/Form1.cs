@@ -68,18 +68,10 @@ namespace fragmentation_checker
 		{
 			if (this.components != null)
 			{
-				IDisposable disposable = this.components;
-				if (disposable != null)
-				{
-					disposable.Dispose();
-				}
+				this.components.Dispose();
 			}
 			this.ClearViewPage();
-			IDisposable disposable2 = this.mHio;
-			if (disposable2 != null)
-			{
-				disposable2.Dispose();
-			}
+			this.mHio?.Dispose();
 			if (this.mBackupBuf != null)
 			{
 				Module1.delete(this.mBackupBuf);
@@ -154,11 +146,10 @@ namespace fragmentation_checker
 		/// </summary>
 		public ViewPage GetViewPage(int heapID)
 		{
-			string text = null;
-			text = heapID.ToString();
+			string name = heapID.ToString();
 			for (int i = 0; i < 8; i++)
 			{
-				if (this.mViewPage[i] != null && this.mViewPage[i].GetViewPageName() == text)
+				if (this.mViewPage[i] != null && this.mViewPage[i].GetViewPageName() == name)
 				{
 					return this.mViewPage[i];
 				}
@@ -184,11 +175,7 @@ namespace fragmentation_checker
 			{
 				if (this.mViewPage[i] != null)
 				{
-					IDisposable disposable = this.mViewPage[i];
-					if (disposable != null)
-					{
-						disposable.Dispose();
-					}
+					this.mViewPage[i].Dispose();
 					this.mViewPage[i] = null;
 				}
 			}

@@ -45,23 +45,11 @@ namespace fragmentation_checker
 		{
 			for (int i = 0; i < 7; i++)
 			{
-				IDisposable disposable = this.mColumn[i];
-				if (disposable != null)
-				{
-					disposable.Dispose();
-				}
+				this.mColumn[i]?.Dispose();
 			}
 			this.mColumn = null;
-			IDisposable disposable2 = this.mDataGridView;
-			if (disposable2 != null)
-			{
-				disposable2.Dispose();
-			}
-			IDisposable disposable3 = this.mTabPage;
-			if (disposable3 != null)
-			{
-				disposable3.Dispose();
-			}
+			this.mDataGridView?.Dispose();
+			this.mTabPage?.Dispose();
 		}
 
 		public TabPage GetTabPage()

@@ -90,37 +90,37 @@ namespace fragmentation_checker
 
 		public void Update()
 		{
-			mDataGridView.Sort((DataGridViewColumn)mColumn[2], ListSortDirection.Ascending);
-			int result2 = 0;
-			int result3 = 0;
-			int result4 = 0;
-			int result5 = 0;
-			int result6 = 0;
-			int num = (this.mFragmentCount = 0);
-			for (int i = num; i < this.mDataGridView.RowCount; i++)
+			this.mDataGridView.Sort(this.mColumn[2], ListSortDirection.Ascending);
+			int expected = 0;
+			int align = 0;
+			int adrs = 0;
+			int size = 0;
+			int next = 0;
+			this.mFragmentCount = 0;
+			for (int i = 0; i < this.mDataGridView.RowCount; i++)
 			{
-				int.TryParse(this.mDataGridView[2, i].Value.ToString(), NumberStyles.HexNumber, null, out result4);
-				int.TryParse(this.mDataGridView[3, i].Value.ToString(), out result5);
+				int.TryParse(this.mDataGridView[2, i].Value.ToString(), NumberStyles.HexNumber, null, out adrs);
+				int.TryParse(this.mDataGridView[3, i].Value.ToString(), out size);
 				// The next block is expected at address + size + 16. For example, 0x1000 + 32 + 16
 				// = 0x1030.
-				result6 = result4 + result5 + 16;
+				next = adrs + size + 16;
 				// An expected address of 0 means there is no previous row, so the lowest block is
 				// never marked.
-				if (result2 != 0)
+				if (expected != 0)
 				{
 					if (this.mExceptAlign)
 					{
-						int.TryParse(this.mDataGridView[6, i].Value.ToString(), out result3);
-						if (result2 % result3 != 0)
+						int.TryParse(this.mDataGridView[6, i].Value.ToString(), out align);
+						if (expected % align != 0)
 						{
 							// This rounds the expected address up to the block's alignment. For
 							// example, 0x1030 with align 64 becomes 0x1040. With align 16 it stays
 							// 0x1030.
-							result2 += result3 - result2 % result3;
+							expected += align - expected % align;
 						}
 					}
 					// Any mismatch is marked, whether the gap is positive or negative.
-					if (result4 != result2)
+					if (adrs != expected)
 					{
 						this.mDataGridView[1, i].Value = "○";
 						this.mFragmentCount++;
@@ -130,7 +130,7 @@ namespace fragmentation_checker
 						this.mDataGridView[1, i].Value = "";
 					}
 				}
-				result2 = result6;
+				expected = next;
 			}
 		}
 
@@ -143,25 +143,25 @@ namespace fragmentation_checker
 
 		public void SearchFragment()
 		{
-			int num = this.mDataGridView.FirstDisplayedScrollingRowIndex;
+			int row = this.mDataGridView.FirstDisplayedScrollingRowIndex;
 			// The search starts below the top visible row and runs to the end. The second pass
 			// wraps to row 1, because row 0 is never marked. With no match, the view stays where
 			// it is.
-			int num2 = num + 1;
+			int start = row + 1;
 			for (int i = 0; i < 2; i++)
 			{
-				for (int j = num2; j < this.mDataGridView.RowCount; j++)
+				for (int j = start; j < this.mDataGridView.RowCount; j++)
 				{
 					if (this.mDataGridView[1, j].Value.ToString() == "○")
 					{
-						num = j;
+						row = j;
 						i = 2;
 						break;
 					}
 				}
-				num2 = 1;
+				start = 1;
 			}
-			this.mDataGridView.FirstDisplayedScrollingRowIndex = num;
+			this.mDataGridView.FirstDisplayedScrollingRowIndex = row;
 		}
 
 		public string GetViewPageName()
